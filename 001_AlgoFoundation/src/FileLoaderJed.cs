@@ -11,7 +11,7 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using AlbeRo.Logger;
+using DataIO.Logger;
 
 
 

@@ -5,7 +5,7 @@
  * Some entries carry a Description attribute, and most build a new object on every read.
  */
 using System.ComponentModel;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Viper.DriverInterface.Driver;
 
 namespace AlgoFoundation
 {

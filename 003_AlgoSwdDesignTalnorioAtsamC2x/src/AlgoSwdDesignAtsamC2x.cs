@@ -272,7 +272,7 @@ public class AlgoSwdDesignAtsamC2x : IMicroBlaze
         return retValue != 0;
     }
 
-    public bool SWD_CompareMemSet(uint address, uint expected, uint mask, uint maxRetries = 0)
+    public bool SWD_CompareMemSet(uint address, uint expected, uint mask = 0xFFFF_FFFF, uint maxRetries = 0)
     {
         _api.MBWriteMemory(address, MbRegister.MB_PARAM_A);
         _api.MBWriteMemory(expected, MbRegister.MB_PARAM_B);

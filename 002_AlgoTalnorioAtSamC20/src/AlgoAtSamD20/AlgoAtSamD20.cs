@@ -43,7 +43,7 @@ namespace AlgoTalnorioAtSamC20.AlgoAtSamD20
             AlgoVersioning = new AlgoVersioning("MB_3_V03");
 
             // create AlgoAtSamC20Data, which is a context specific to the operations
-            AlgoAtSamC20Data = new AlgoAtSamC20Data(type: this);
+            AlgoAtSamC20Data = new AlgoAtSamC20Data(classRef: this);
 
             JobBceProcessEnum = JobBceProcessEraseBlankCheck.Erase_BlankCheck_UserTest;
 

@@ -44,7 +44,7 @@ namespace AlgoTalnorioAtSamC20.AlgoAtSamR21
             AlgoVersioning = new AlgoVersioning("MB_3_V03");
 
             // create AlgoAtSamC20Data, which is a context specific to the operations
-            AlgoAtSamC20Data = new AlgoAtSamC20Data(type: this);
+            AlgoAtSamC20Data = new AlgoAtSamC20Data(classRef: this);
 
             JobBceProcessEnum = JobBceProcessEraseBlankCheck.Erase_BlankCheck_UserTest;
 
