@@ -191,6 +191,7 @@ Enable ERASE to remove any protection and security.
 
             int algoProcessMode = Convert.ToInt32(JobProcessEnum);
             AtSamC20Parameters.JobProcess = algoProcessMode;
+            AtSamC20Parameters.EraseSecurityBit = false;
 
             if (type == ExecutionFlowType.Normal)
             {
