@@ -72,8 +72,8 @@ public class Host
         return data;
     }
 
-    /// <summary>Sets the job, builds its operation queue and runs it between power up and power down.</summary>
-    public void Run(AlgoJobProcesses process, JobBceProcessEraseBlankCheck bce, ExecutionFlowType flow, int[] regions, byte[] data = null)
+    /// <summary>Sets the job, builds its operation queue and runs it between power up and power down; reads the whole region last when asked.</summary>
+    public byte[] Run(AlgoJobProcesses process, JobBceProcessEraseBlankCheck bce, ExecutionFlowType flow, int[] regions, byte[] data = null, bool read = false)
     {
         Algo.JobProcessEnum = process;
         Algo.JobBceProcessEnum = bce;
@@ -84,6 +84,7 @@ public class Host
         {
             foreach (var operation in queue)
                 Run(operation, data);
+            return read ? ReadRegion() : null;
         }
         finally
         {
@@ -91,20 +92,8 @@ public class Host
         }
     }
 
-    /// <summary>Runs the ID check and reads the whole region.</summary>
-    public byte[] Read()
-    {
-        Algo.PowerUp.Run();
-        try
-        {
-            Algo.PreRegionOperations[0].Run();
-            return ReadRegion();
-        }
-        finally
-        {
-            Algo.PowerDown.Run();
-        }
-    }
+    /// <summary>Runs a read job (no erase, no blank check) and reads the whole region.</summary>
+    public byte[] Read() => Run(AlgoJobProcesses.JobReadTarget, 0, ExecutionFlowType.Normal, null, read: true);
 
     private void Run(DriverOperation operation, byte[] data)
     {

@@ -238,8 +238,13 @@ public class AlgoJobTests
         host.Run(JobReadTarget, NoBce, ExecutionFlowType.Normal, null);
         Assert.False(host.Chip.Secured);
 
-        host.Run(JobSetTarget, NoBce, ExecutionFlowType.Normal, null);
+        var data = RandomData(host, 1);
+        host.Run(JobSetTarget, host.AlgoBce, ExecutionFlowType.Normal, Region0, data);
         Assert.Equal(0x1_0000u, host.Chip.ReadWord(0x4100_2100) & 0x1_0000); // DSU STATUSB.PROT
+
+        // A read job erases nothing: it fails on the secured chip and leaves the flash as programmed.
+        Assert.Contains("Chip is Secured", Assert.Throws<ViperException>(() => host.Read()).Message);
+        Assert.Equal(data, host.Chip.Flash);
     }
 
     private static string Describe(Queue<DriverOperation> queue) =>
