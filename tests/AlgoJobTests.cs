@@ -111,6 +111,20 @@ public class AlgoJobTests
     }
 
     [Fact]
+    public void CompareFailsWhenTheChipStopsAnswering()
+    {
+        var host = new Host("C20");
+        host.Algo.PowerUp.Run();
+        host.Algo.PreRegionOperations[0].Run();
+        var design = host.Algo.AtSamC20Parameters.AlgoSwdDesignAtSam;
+        design.SWD_ReadMemSet(out uint did, AtSamRegisters.DSU_DID_ADDR);
+
+        host.Api.VccPowerDown();
+
+        Assert.True(design.SWD_CompareMemSet(AtSamRegisters.DSU_DID_ADDR, did));
+    }
+
+    [Fact]
     public void SecuredChipIsErasedAndUnsecuredOnlyByAJobThatErases()
     {
         var host = new Host("C20");

@@ -231,8 +231,8 @@ public class AlgoSwdDesignAtsamC2x : IMicroBlaze
         { Fail = false, ResponseString = "Read operation in progress" };
         _api.MBWriteMemory(startAddress, MbRegister.MB_ADDRESS);
         _api.MBWriteMemory((uint)length, MbRegister.MB_DATA_LENGTH);
-        _api.MBWriteMemory(MbCommands.SWD_READ_DMA, MbRegister.MB_COMMAND_WORD);
         _api.MBWriteMemory(cswValue, MbRegister.MB_CSW_INIT);
+        _api.MBWriteMemory(MbCommands.SWD_READ_DMA, MbRegister.MB_COMMAND_WORD);
         _api.StartReadDmaTransfer(data, length);
         var retValue = WaitCommandExecution();
         if (retValue == 0)
@@ -279,7 +279,9 @@ public class AlgoSwdDesignAtsamC2x : IMicroBlaze
         _api.MBWriteMemory(mask, MbRegister.MB_PARAM_C);
         _api.MBWriteMemory(maxRetries, MbRegister.MB_PARAM_D);
         _api.MBWriteMemory(MbCommands.SWD_COMPARE_MEMSET, MbRegister.MB_COMMAND_WORD);
-        WaitCommandExecution();
+        var retValue = WaitCommandExecution();
+        if (retValue != 0) return true;
+
         var readData = _api.MBReadMemory(MbRegister.MB_DATA);
 
         return ((expected & mask) != (readData & mask));
