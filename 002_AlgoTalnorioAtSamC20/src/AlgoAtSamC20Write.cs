@@ -68,7 +68,7 @@ namespace AlgoTalnorioAtSamC20
         {
             var response = _params.AlgoSwdDesignAtSam.SWD_WaitBlockDma(_startOffset, (uint)slice.Length, "Programming");
             if (response.Fail)
-                throw new ViperException(ErrorCodes.VerifyFailed, response.ResponseString);
+                throw new ViperException(ErrorCodes.ProgramFailed, response.ResponseString);
         }
 
         public void BeginRange(IMemoryRegion region, long startSliceIndex)
