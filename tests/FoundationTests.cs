@@ -41,7 +41,7 @@ public class FileLoaderJedTests
 
         Assert.True(response.StatusFlag, response.ResponseText);
         Assert.Equal(
-            "S00B00004461746120492F4F93\n:020000040000F9\nS30D00000000550F33785634120146\nS70500000000FA",
+            "S00B00004461746120492F4F93\n:020000040000FA\nS30D00000000550F33785634120146\nS70500000000FA",
             Encoding.UTF8.GetString(FileLoaderJed.TranslateJedFile("unused")).ReplaceLineEndings("\n"));
     }
 
@@ -112,7 +112,7 @@ public class FileLoaderJedTests
         var records = FileLoaderJed.ConvertByteArrayToSRecord(Enumerable.Range(0, 17).Select(i => (byte)i).ToArray(), 0x1234_5678);
 
         Assert.Equal(
-            ":020000041234B3\nS31512345678000102030405060708090A0B0C0D0E0F5E\nS3061234568810C5\n",
+            ":020000041234B4\nS31512345678000102030405060708090A0B0C0D0E0F5E\nS3061234568810C5\n",
             records.ReplaceLineEndings("\n"));
     }
 }

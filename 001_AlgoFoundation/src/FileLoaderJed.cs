@@ -558,7 +558,7 @@ namespace AlgoFoundation
 
                 // The held-back last line must be exactly five characters: one leading character
                 // followed by the four hex digits of the file checksum.
-                if (line.Length == 5)
+                if (line?.Length == 5)
                 {
                     string checksumString = GetNumber(line, 1);
 
@@ -573,7 +573,7 @@ namespace AlgoFoundation
                 }
                 else
                 {
-                    Logger.Info($"{line} - length:{line.Length} ");
+                    Logger.Info($"{line} - length:{line?.Length} ");
                     return new JedResponse() { StatusFlag = false, ResponseText = $"Unknown Tag in line: {lineCount} " };
                 }
 
@@ -746,7 +746,8 @@ namespace AlgoFoundation
             s_record.Append(":02000004");
 
             // Starts at 0x06, the sum of the count 0x02 and type 0x04 in the prefix, then adds
-            // both address bytes; for address 0 the line is :020000040000F9.
+            // both address bytes; the two's complement of the byte sum closes the line, so for
+            // address 0 it is :020000040000FA.
             byte checksum = 0x06;
 
             // need to change the 'pointer' for the S3-records
@@ -757,7 +758,7 @@ namespace AlgoFoundation
             checksum += il;
             s_record.Append(il.ToString("X2"));
 
-            s_record.Append((0xFF - checksum).ToString("X2"));
+            s_record.Append(((byte)(0x100 - checksum)).ToString("X2"));
             s_record.AppendLine();
 
             return s_record.ToString();
