@@ -439,23 +439,23 @@ namespace AlgoFoundation
             // overload below, because C# prefers the candidate that needs no default arguments.
             // This form has no CKA_SIGN and leaves sensitivity to the token default.
             var objectAttributeFactory = new ObjectAttributeFactory();
-            var privateKeyAttributes = new List<IObjectAttribute>();
+            var secretKeyAttributes = new List<IObjectAttribute>();
 
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_SECRET_KEY));
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_KEY_TYPE, CKK.CKK_AES));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_SECRET_KEY));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_KEY_TYPE, CKK.CKK_AES));
             // Zero leaves CKA_VALUE_LEN out, so the length is set by the token or by a value
             // supplied elsewhere; for example, 32 requests a 256-bit key.
             if (length != 0)
             {
-                privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_VALUE_LEN, length));
+                secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_VALUE_LEN, length));
             }
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_TOKEN, false));
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_ENCRYPT, true));
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_DECRYPT, true));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_TOKEN, false));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_ENCRYPT, true));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_DECRYPT, true));
             // Every AES key from either overload gets this same generic label.
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_LABEL, "AES Key"));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_LABEL, "AES Key"));
 
-            return privateKeyAttributes;
+            return secretKeyAttributes;
         }
 
         /// <summary>
@@ -469,37 +469,37 @@ namespace AlgoFoundation
             // GetAesKeyAttributes(16, true); unlike the single-argument form, it allows signing
             // and sets sensitivity.
             var objectAttributeFactory = new ObjectAttributeFactory();
-            var privateKeyAttributes = new List<IObjectAttribute>();
+            var secretKeyAttributes = new List<IObjectAttribute>();
 
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_SECRET_KEY));
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_KEY_TYPE, CKK.CKK_AES));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_SECRET_KEY));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_KEY_TYPE, CKK.CKK_AES));
             if (length != 0)
             {
-                privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_VALUE_LEN, length));
+                secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_VALUE_LEN, length));
             }
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_TOKEN, false));
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_ENCRYPT, true));
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_DECRYPT, true));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_TOKEN, false));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_ENCRYPT, true));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_DECRYPT, true));
             // CKA_SIGN lets the secret key drive MAC mechanisms such as the CMAC entries in
             // AlgoUseCaseMechanisms, since PKCS#11 runs MACs through the sign operation.
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_SIGN, true));
-            privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_LABEL, "AES Key"));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_SIGN, true));
+            secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_LABEL, "AES Key"));
 
             // False adds only CKA_SENSITIVE true; true adds sensitive false plus extractable true,
             // so the key value can leave the module.
             if (extractable == false)
             {
-                privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_SENSITIVE, true));
+                secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_SENSITIVE, true));
             }
             else
             {
-                privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_SENSITIVE, false));
-                privateKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_EXTRACTABLE, true));
+                secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_SENSITIVE, false));
+                secretKeyAttributes.Add(objectAttributeFactory.Create(CKA.CKA_EXTRACTABLE, true));
             }
 
             // Returns eight attributes for a non-zero length that is not extractable, or nine when
             // extractable; a zero length removes one.
-            return privateKeyAttributes;
+            return secretKeyAttributes;
         }
 
         /// <summary>

@@ -85,13 +85,13 @@ namespace AlgoFoundation
         public static bool EFound;
 
 
-        public FileLoaderJed(uint lFuseBufferSize, uint eFuseBufferSize, uint userFuseMapSize, uint lLFuseCount, uint eFuseCount, uint userFuseCount)
+        public FileLoaderJed(uint lFuseBufferSize, uint eFuseBufferSize, uint userFuseMapSize, uint lFuseCount, uint eFuseCount, uint userFuseCount)
         {
             LFuseBufferSize = lFuseBufferSize;
             EFuseBufferSize = eFuseBufferSize;
             UserFuseMapSize = userFuseMapSize;
 
-            LFuseCount = lLFuseCount;
+            LFuseCount = lFuseCount;
             EFuseCount = eFuseCount;
             UFuseCount = userFuseCount;
 
@@ -429,7 +429,7 @@ namespace AlgoFoundation
 
                                 Logger.Info($"User Code: {c} - {HexStringToInt(c.ToString()):X} ");
                                 // set the user fuses the other way around: checksum needs following sequence to match when reading from programmer 
-                                uint i200 = (3 - uValues / 2);
+                                uint userByteOffset = (3 - uValues / 2);
 
                                 // Digits fill bytes from offset 3 down to 0, with the first digit
                                 // of each pair in the high nibble; for example, UH12345678* stores
@@ -437,14 +437,14 @@ namespace AlgoFoundation
                                 // keeps the byte's other nibble.
                                 if (uValues % 2 == 0)
                                 {
-                                    TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + i200] &= 0x0F;
-                                    TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + i200] += (byte)((HexStringToInt(c.ToString()) << 4) & 0xF0);
+                                    TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + userByteOffset] &= 0x0F;
+                                    TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + userByteOffset] += (byte)((HexStringToInt(c.ToString()) << 4) & 0xF0);
 
                                 }
                                 else
                                 {
-                                    TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + i200] &= 0xF0;
-                                    TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + i200] += (byte)(HexStringToInt(c.ToString()) & 0x0F);
+                                    TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + userByteOffset] &= 0xF0;
+                                    TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + userByteOffset] += (byte)(HexStringToInt(c.ToString()) & 0x0F);
                                 }
                                 uValues++;
                             }
@@ -459,10 +459,10 @@ namespace AlgoFoundation
                                 // Each character's code becomes one byte, counting down from
                                 // offset 3; for example, UAABCD* stores 0x41 at offset 3 and 0x44
                                 // at offset 0.
-                                uint i200 = (3 - uValues );
+                                uint userByteOffset = (3 - uValues );
 
                                 string s = string.Format("{0:x2}", (int)c);
-                                TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + i200] = Convert.ToByte(int.Parse(s, System.Globalization.NumberStyles.HexNumber));
+                                TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + userByteOffset] = Convert.ToByte(int.Parse(s, System.Globalization.NumberStyles.HexNumber));
                                 
                                 uValues++;
                             }
@@ -478,14 +478,14 @@ namespace AlgoFoundation
                             foreach (var c in userValues)
                             {
                                 // set the user fuses the other way around: checksum needs following sequence to match when reading from programmer 
-                                uint i200 = uValues / 8;
+                                uint userByteOffset = uValues / 8;
                                 switch (c)
                                 {
                                     case '0':
-                                        TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + i200] &= (byte)(~(0x01 << (int)(uValues % 8)));
+                                        TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + userByteOffset] &= (byte)(~(0x01 << (int)(uValues % 8)));
                                         break;
                                     case '1':
-                                        TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + i200] |= (byte)(0x01 << (int)(uValues % 8));
+                                        TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + userByteOffset] |= (byte)(0x01 << (int)(uValues % 8));
                                         break;
                                     default:
                                         return new JedResponse() { StatusFlag = false, ResponseText = $"User Code line contains invalid characters - line {line}" }; ;

@@ -177,10 +177,10 @@ Enable ERASE to remove any protection and security.
         public override string CollectDeviceInfo()
         {
             string uniqueId = AlgoAtSamC20Data.ConvertByteToString(AtSamC20Parameters.ChipUniqueId);
-            var toto = new { UniqueId = uniqueId };
-            var toro = new { };
-            var tata = new { Version = 1, DeviceInfo = toto, ExtendedInfo = toro };
-            string jsonstring = JsonConvert.SerializeObject(tata);
+            var deviceInfo = new { UniqueId = uniqueId };
+            var extendedInfo = new { };
+            var info = new { Version = 1, DeviceInfo = deviceInfo, ExtendedInfo = extendedInfo };
+            string jsonstring = JsonConvert.SerializeObject(info);
 
             return jsonstring;
         }

@@ -22,11 +22,11 @@ namespace AlgoTalnorioAtSamC20
         private bool _enabled = true;
 
 
-        public AlgoAtSamC20IdCheck(VhdlMB3_V03Api api, AlgoAtSamParameter parameter, AlgoAtSamC20Data swdStm32F0Data)
+        public AlgoAtSamC20IdCheck(VhdlMB3_V03Api api, AlgoAtSamParameter parameter, AlgoAtSamC20Data swdAtSamC20Data)
         {
             _api = api;
             _params = parameter;
-            _swdAtSamC20Data = swdStm32F0Data;
+            _swdAtSamC20Data = swdAtSamC20Data;
         }
 
         public void Run()
@@ -123,9 +123,9 @@ namespace AlgoTalnorioAtSamC20
 
             _params.AlgoSwdDesignAtSam.SWD_WriteMemSet(0x40000820, read);
 
-            var correct = _params.AlgoSwdDesignAtSam.SWD_CompareMemSet(0x40000820, read);
+            var failed = _params.AlgoSwdDesignAtSam.SWD_CompareMemSet(0x40000820, read);
 
-            if (correct)
+            if (failed)
                 throw new ViperException(ErrorCodes.SwdConnectionError, " FAIL - Unable to set OSC8M clock divider.");
         }
 
@@ -190,10 +190,10 @@ namespace AlgoTalnorioAtSamC20
                 AtSamRegisterMask.DSU_CTRL_CE);
 
             Thread.Sleep(300);
-            var correct = _params.AlgoSwdDesignAtSam.SWD_CompareMemSet(AtSamRegisters.DSU_CTRL_STAT_ADDR + AtSamRegisterOffset.DSU_MIRROR_OFFSET,
+            var failed = _params.AlgoSwdDesignAtSam.SWD_CompareMemSet(AtSamRegisters.DSU_CTRL_STAT_ADDR + AtSamRegisterOffset.DSU_MIRROR_OFFSET,
                 AtSamRegisterMask.DSU_STATUSA_DONE, AtSamRegisterMask.DSU_STATUSA_FAIL | AtSamRegisterMask.DSU_STATUSA_DONE);
 
-            if (correct)
+            if (failed)
                 throw new ViperException(ErrorCodes.SwdConnectionError, " Failed to clear Security Bit. ");
         }
 

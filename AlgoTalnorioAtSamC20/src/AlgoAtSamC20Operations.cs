@@ -132,7 +132,7 @@ namespace AlgoTalnorioAtSamC20
         private AlgoAtSamC20Data _swdAtSamC20Data;
         private IRun _powerDown;
         private IRun _powerUp;
-        private IRun _InitIdCheck;
+        private IRun _initIdCheck;
 
         public AlgoAtSamC20Erase(VhdlMB3_V03Api api, AlgoAtSamParameter parameter, AlgoAtSamC20Data swdAtSamC20Data,
             IRun powerDown, IRun powerUp, IRun init)
@@ -142,7 +142,7 @@ namespace AlgoTalnorioAtSamC20
             _swdAtSamC20Data = swdAtSamC20Data;
             _powerDown = powerDown;
             _powerUp = powerUp;
-            _InitIdCheck = init;
+            _initIdCheck = init;
         }
 
         public void Run()
@@ -173,7 +173,7 @@ namespace AlgoTalnorioAtSamC20
                     AtSamRegisterMask.NVM_USER_ROW_PROTMASK_63_32);
                 _powerDown.Run();
                 _powerUp.Run();
-                _InitIdCheck.Run();
+                _initIdCheck.Run();
             }
         }
 

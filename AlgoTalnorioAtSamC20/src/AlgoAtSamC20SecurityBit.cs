@@ -49,10 +49,10 @@ namespace AlgoTalnorioAtSamC20
                     _params.AlgoSwdDesignAtSam.SWD_WriteMemSet(AtSamRegisters.NVMCTRL_BASE + AtSamRegisterOffset.NVM_CTRLA,
                         AtSamRegisterValues.NVMCTRL_CTRLA_CMD_SSB);
                     Thread.Sleep(10);
-                    var correct = _params.AlgoSwdDesignAtSam.SWD_CompareMemSet(AtSamRegisters.NVMCTRL_BASE + AtSamRegisterOffset.NVM_INTFLAG,
+                    var failed = _params.AlgoSwdDesignAtSam.SWD_CompareMemSet(AtSamRegisters.NVMCTRL_BASE + AtSamRegisterOffset.NVM_INTFLAG,
                         AtSamRegisterValues.NVMCTRL_INTFLAG_READY, AtSamRegisterValues.NVMCTRL_INTFLAG_READY | AtSamRegisterValues.NVMCTRL_INTFLAG_ERROR, 1000);
 
-                    if (correct)
+                    if (failed)
                         throw new ViperException(ErrorCodes.NvmSelectionError, $" Failed to set the security bit.");
                     break;
 
