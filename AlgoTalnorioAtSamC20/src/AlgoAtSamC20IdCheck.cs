@@ -8,6 +8,7 @@ using AlgoSwd;
 using DataIO.Viper.DriverInterface.Driver;
 using DataIO.Logger;
 using ViperExceptions;
+using static AlgoSwdDesignTalnorioAtsamC2x.AlgoSwdDesignAtsamC2x;
 
 namespace AlgoTalnorioAtSamC20
 {
@@ -37,8 +38,8 @@ namespace AlgoTalnorioAtSamC20
             HandshakeWithMbCodeAtStartup();
 
             // SWD Connection
-            _api.MBWriteMemory(0, 4);
-            var mbVer = _api.MBReadMemory(0);
+            _api.MBWriteMemory(0, MbRegister.MB_COMMAND_WORD);
+            _api.MBReadMemory(MbRegister.MB_STATUS_WORD);
 
             _api.SetPin("EX5", true);
             _api.SetPin("EX9", false);
@@ -80,11 +81,11 @@ namespace AlgoTalnorioAtSamC20
 
         private void HandshakeWithMbCodeAtStartup()
         {
-            var mbVer = _api.MBReadMemory(16);
+            var mbVer = _api.MBReadMemory(MbRegister.MB_DATA);
 
             for (int i = 0; i < 10; i++)
             {
-                mbVer = _api.MBReadMemory(0);
+                mbVer = _api.MBReadMemory(MbRegister.MB_STATUS_WORD);
                 if (mbVer == 0x120055AA)
                 {
                     break;
@@ -96,11 +97,11 @@ namespace AlgoTalnorioAtSamC20
                 throw new ViperException(ErrorCodes.InitializationFailed, " MB - ByteCode did not start up. ");
             }
 
-            _api.MBWriteMemory(15, 4);
+            _api.MBWriteMemory(15, MbRegister.MB_COMMAND_WORD);
 
             for (int i = 0; i < 10; i++)
             {
-                mbVer = _api.MBReadMemory(0);
+                mbVer = _api.MBReadMemory(MbRegister.MB_STATUS_WORD);
                 if (mbVer == 0x6700AA55)
                 {
                     break;
