@@ -169,8 +169,7 @@ namespace AlgoFoundation
 
                     // When nothing follows the line just read, the loop exits without processing
                     // it, and line keeps that final line for the file checksum check below.
-                    var index = reader.Peek();
-                    if (index == -1) break;
+                    if (reader.Peek() == -1) break;
 
                     // While an L or E field is open, every line is fuse data whatever its first
                     // character, until a '*' closes the field; only '0', '1' and '*' are accepted,
@@ -195,7 +194,7 @@ namespace AlgoFoundation
                                     lFuseFound = false;
                                     break;
                                 default:
-                                    return new JedResponse() { StatusFlag = false, ResponseText = $"Fuse line contains invalid characters - line {line}" }; ;
+                                    return new JedResponse() { StatusFlag = false, ResponseText = $"Fuse line contains invalid characters - line {line}" };
                             }
                         }
                     }
@@ -224,7 +223,7 @@ namespace AlgoFoundation
                                     EFound = true;
                                     break;
                                 default:
-                                    return new JedResponse() { StatusFlag = false, ResponseText = $"E Fuse line contains invalid characters - line {line}" }; ;
+                                    return new JedResponse() { StatusFlag = false, ResponseText = $"E Fuse line contains invalid characters - line {line}" };
                             }
                         }
                     }
@@ -488,7 +487,7 @@ namespace AlgoFoundation
                                         TranslatedBuffer[LFuseBufferSize + EFuseBufferSize + userByteOffset] |= (byte)(0x01 << (int)(uValues % 8));
                                         break;
                                     default:
-                                        return new JedResponse() { StatusFlag = false, ResponseText = $"User Code line contains invalid characters - line {line}" }; ;
+                                        return new JedResponse() { StatusFlag = false, ResponseText = $"User Code line contains invalid characters - line {line}" };
                                 }
 
                                 uValues--;
@@ -543,7 +542,7 @@ namespace AlgoFoundation
                             if (line.EndsWith("*"))
                             {
                                 lineBreak = 0;
-                                continue; ;
+                                continue;
                             }
                             else
                             {

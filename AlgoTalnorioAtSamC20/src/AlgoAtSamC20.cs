@@ -33,9 +33,9 @@ namespace AlgoTalnorioAtSamC20
             Name = "ATSAMC20 / C21 Algo";
             DriverFeature = "Flash, NVM User Row and Security";
             Keywords = "ATSAM";
-            AlgoTypeVersion = (uint)1;
+            AlgoTypeVersion = 1;
             Version = 2;
-            AlgoFlavor = (uint)0;
+            AlgoFlavor = 0;
             Manufacturer = ManufacturerList.Microchip;
             IoVoltageLevels = VoltageLevels.ThreeV3;
             DeviceId = 40376;
@@ -45,8 +45,7 @@ namespace AlgoTalnorioAtSamC20
             DevicePackage = "VQFN32";
             AdapterListString = "120124";
             NumUserPages = 256;
-            DsuDid = (uint)0x1100_000A;
-            ; // From device data sheet. Modified for USR tools.
+            DsuDid = 0x1100_000A; // From device data sheet. Modified for USR tools.
             DriverId = CalculateDriverId(DeviceId, Version, AlgoTypeVersion, AlgoFlavor);
             UserRow1 = 2974845183;
             UserRowMask1 = 4227989367;
@@ -168,10 +167,8 @@ Enable ERASE to remove any protection and security.
 
         public override bool Validate(ref Collection<DriverValidationError> errors)
         {
-            bool success = ValidateOperations(ref errors, PreRegionOperations, PreRegionOperationsSet2,
+            return ValidateOperations(ref errors, PreRegionOperations, PreRegionOperationsSet2,
                  PostRegionOperations, PostRegionOperationsSet2);
-
-            return success;
         }
 
         public override string CollectDeviceInfo()
@@ -180,9 +177,7 @@ Enable ERASE to remove any protection and security.
             var deviceInfo = new { UniqueId = uniqueId };
             var extendedInfo = new { };
             var info = new { Version = 1, DeviceInfo = deviceInfo, ExtendedInfo = extendedInfo };
-            string jsonstring = JsonConvert.SerializeObject(info);
-
-            return jsonstring;
+            return JsonConvert.SerializeObject(info);
         }
 
         public Queue<DriverOperation> ConstructOperationQueue(ExecutionFlowType type, int[] enabledRegions)

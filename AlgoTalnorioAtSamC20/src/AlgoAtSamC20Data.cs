@@ -152,7 +152,7 @@ namespace AlgoTalnorioAtSamC20
                    AtSamRegisterValues.NVMCTRL_INTFLAG_ERROR, 1000);
             if (result)
                 throw new ViperException(ErrorCodes.UnlockFlashError,
-                    string.Format(" Failed to clear User Row "));
+                    " Failed to clear User Row ");
 
             // Write the user row value
             _params.AlgoSwdDesignAtSam.SWD_WriteMemSet(AtSamRegisters.NVM_USER_ROW_LOW, NvmUserRow1);
@@ -167,7 +167,7 @@ namespace AlgoTalnorioAtSamC20
                    AtSamRegisterValues.NVMCTRL_INTFLAG_ERROR, 1000);
             if (result)
                 throw new ViperException(ErrorCodes.UnlockFlashError,
-                    string.Format(" Failed to set new User Row values "));
+                    " Failed to set new User Row values ");
         }
 
         public void VerifyNvmUserRow(uint dataUserRow1, uint dataUserRow2, uint maskUserRow1, uint maskUserRow2)

@@ -77,7 +77,7 @@ namespace AlgoTalnorioAtSamC20
             bool isDeviceProtected = _params.AlgoSwdDesignAtSam.SWD_CompareMemSet(AtSamRegisters.NVMCTRL_BASE + AtSamRegisterOffset.NVM_STATUS, 
                                                                                     0x00, AtSamRegisterMask.NVM_STATUS_MSK, 
                                                                                     0x00);
-            if (isDeviceProtected == true)
+            if (isDeviceProtected)
             {
                 Logger.Error(string.Format(" SWD init error: Device Protected 0x{0:X8} ", AtSamRegisterMask.DSU_STATUSB_PROT));
                 throw new ViperException(ErrorCodes.VerifyFailed, "NVM_STATUS check failed - ");

@@ -31,11 +31,11 @@ namespace AlgoTalnorioAtSamC20.AlgoAtSamR21
 
             DriverId = CalculateDriverId(DeviceId, Version, AlgoTypeVersion, AlgoFlavor);
 
-            UserRow1 = (uint)0xD8E0_C7FF;
-            UserRowMask1 = (uint)0xFE01_FF77;
+            UserRow1 = 0xD8E0_C7FF;
+            UserRowMask1 = 0xFE01_FF77;
 
-            UserRow2 = (uint)0xFFFF_FC5D;
-            UserRowMask2 = (uint)0xFFFF_01FF;
+            UserRow2 = 0xFFFF_FC5D;
+            UserRowMask2 = 0xFFFF_01FF;
 
             PinResourceFilter = new string[] {"EX1", "EX5", "EX9", "EX17"};
 
